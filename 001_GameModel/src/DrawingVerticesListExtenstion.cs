@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GameModel.Drawing;
-using MoveDrawer;
+using static GameModel.MoveDrawer;
 using Polygon = GameModel.Drawing.Polygon;
 
 

@@ -1229,7 +1229,7 @@ namespace GameModel
             else
             {
                 borderBoundary = surroundingRegion.GetBorderBoundary();
-                borderPolygon = borderBoundary;
+                borderPolygon = (Polygon)borderBoundary;
                 startingIndicesRange = (-1, -1);
             }
 

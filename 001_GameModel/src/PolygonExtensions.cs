@@ -29,7 +29,7 @@ namespace GameModel
                         RelativePoint.GetPointPositionToTriplet(previousPoint, vertex.Point, nextPoint, edgePoint);
                     // NotDetermined is accepted as a match so that degenerate triplets still give
                     // an index instead of -1.
-                    if (edgeTripletPosition == RelativePoint.PointTripletPosition.Between ||
+                    if (edgeTripletPosition == RelativePoint.PointTripletPosition.PointOnTheLeft ||
                         edgeTripletPosition == RelativePoint.PointTripletPosition.NotDetermined)
                         return index;
                 }

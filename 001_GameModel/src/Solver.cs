@@ -1,5 +1,4 @@
 using GameModel.Canonic;
-using GameModel.Input;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ namespace GameModel
         public static IMesh Triangulate(this Polygon polygon)
         {
             // Conforming Delaunay with the quality bounds on area and angle; SteinerPoints = 0
-            // limits how many points the mesher may add.
+            // means no limit on how many points the mesher may add.
             return polygon.Triangulate(new ConstraintOptions {ConformingDelaunay = true, SegmentSplitting = 2},
                 new QualityOptions {SteinerPoints = 0, MaximumArea = .005, MinimumAngle = 30});
         }

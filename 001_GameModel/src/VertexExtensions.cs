@@ -1,7 +1,7 @@
 using GameModel.Drawing;
 using GameModel;
 using TriangleNet.Geometry;
-using MoveDrawer;
+using static GameModel.MoveDrawer;
 using Vertex = TriangleNet.Geometry.Vertex;
 
 

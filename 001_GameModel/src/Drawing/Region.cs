@@ -422,7 +422,7 @@ namespace GameModel.Drawing
             {
                 if (greaterIndex == index1)
                     newBoundary1Orientation = edgesOrientation;
-                else if (edgesOrientation == Polygon.Orientation.None)
+                else if (edgesOrientation == Polygon.Orientation.Clockwise)
                     newBoundary1Orientation = Polygon.Orientation.Counterclockwise;
                 else
                     newBoundary1Orientation = Polygon.Orientation.Clockwise;
@@ -476,7 +476,7 @@ namespace GameModel.Drawing
             {
                 if (smallerIndex == index1)
                     newBoundary2Orientation = edgesOrientation;
-                else if (edgesOrientation == Polygon.Orientation.None)
+                else if (edgesOrientation == Polygon.Orientation.Clockwise)
                     newBoundary2Orientation = Polygon.Orientation.Counterclockwise;
                 else
                     newBoundary2Orientation = Polygon.Orientation.Clockwise;
@@ -885,7 +885,7 @@ namespace GameModel.Drawing
             {
                 return true;
             }
-            if(borderBoundary.ContainsPoint(innerRegion.boundaries[0].GameVerticesChain[0].Point))
+            if(((Polygon)borderBoundary).ContainsPoint(innerRegion.boundaries[0].GameVerticesChain[0].Point))
             {
                 return true;
             }
@@ -973,7 +973,7 @@ namespace GameModel.Drawing
             // An outer region has no border boundary, so it is treated as unbounded.
             if (IsOuterRegion())
                 return true;
-            return boundaries[0].ContainsPoint(point);
+            return ((Polygon)boundaries[0]).ContainsPoint(point);
         }
 
         /// <summary>
@@ -1035,7 +1035,7 @@ namespace GameModel.Drawing
                     var position = RelativePoint.GetPointPositionToTriplet(boundaryPreviousPoint, vertex.Point, boundaryNextPoint, edgePoint);
                     // Undetermined positions are accepted too, so a degenerate wedge still yields
                     // the first matching occurrence.
-                    if (position == RelativePoint.PointTripletPosition.Inside || position == RelativePoint.PointTripletPosition.NotDetermined)
+                    if (position == RelativePoint.PointTripletPosition.PointOnTheLeft || position == RelativePoint.PointTripletPosition.NotDetermined)
                     {
                         return i;
                     }

@@ -1,0 +1,9 @@
+namespace GameModel
+{
+    /// <summary>
+    /// How a redrawn position was transformed.
+    /// </summary>
+    public class PositionTransformation
+    {
+    }
+}
