@@ -301,7 +301,7 @@ namespace UserInterface
         {
             bool disconnected = false;
             // Each pass checks for silence, then sleeps one second and enqueues a heartbeat, so
-            // the server receives roughly one Signal per second.
+            // the server receives roughly one Heartbeat per second.
             while (running)
             {
                 if (IsDisconnected())
@@ -311,7 +311,7 @@ namespace UserInterface
                 }
                 Thread.Sleep(1000);
 
-                SendPacket(new Packet(Packet.ID.Signal));
+                SendPacket(new Packet(Packet.ID.Heartbeat));
             }
             if (disconnected)
             {
@@ -372,9 +372,9 @@ namespace UserInterface
                 // until the 9000 ms timeout or an exception ends it.
                 if (packet != null)
                 {
-                    // The Hello packet is turned into the ClientConnected event instead of being
+                    // The Connected packet is turned into the ClientConnected event instead of being
                     // passed to the packet handlers.
-                    if (packet.Value.PacketID != Packet.ID.Hello) // because the server knows immidietly that we've started connecting which isn't suitable
+                    if (packet.Value.PacketID != Packet.ID.Connected) // because the server knows immidietly that we've started connecting which isn't suitable
                     {
                         RecievedPacketHandlers(packet.Value, this);
                     }

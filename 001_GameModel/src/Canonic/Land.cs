@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace GameModel.Canonic
 {
-    [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization = MemberSerialization.Fields)]
     public class Land : Structure<Region>, IDeepCopyable<Land>
     {
         internal override Vertex StructureEndVertex => Vertex.LandEndVertex;

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace GameModel.Canonic
 {
-    [JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization = MemberSerialization.Fields)]
     public class Position : Structure<Land>, IDeepCopyable<Position>
     {
         internal override Vertex StructureEndVertex => Vertex.PositionEndVertex;

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace GameModel.Canonic
 {
@@ -7,6 +8,7 @@ namespace GameModel.Canonic
     /// List of the vertices of a cyclic boundary, which can be read and turned from any starting
     /// index. Enumeration goes by index, so elements may be replaced while it runs.
     /// </summary>
+    [JsonObject(MemberSerialization.Fields)]
     public class RotatableList<T> : IEnumerable<T>
     {
         private List<T> items;

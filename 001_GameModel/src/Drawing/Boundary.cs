@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace GameModel.Drawing
 {
-    [JsonObject(MemberSerialization.OptIn)]
+    [JsonObject(MemberSerialization.Fields)]
     public class Boundary
     {
         private readonly List<Vertex> vertices = new List<Vertex>();

@@ -365,12 +365,11 @@ namespace GameModel.Drawing
             public Edge Image { get; }
             public GameVertex StartingVertex => Image.EndingVertex;
             public GameVertex EndingVertex => Image.StartingVertex;
-            public IReadOnlyList<Vertex> InnerVertices { get; }
+            public IReadOnlyList<Vertex> InnerVertices => new ReverseReadOnlyListView<Vertex>(Image.InnerVertices);
 
             public ReversedEdge(Edge image)
             {
                 Image = image;
-                InnerVertices = new ReverseReadOnlyListView<Vertex>(image.InnerVertices);
             }
 
             void IEdge.AddParent(Boundary boundary)
