@@ -208,7 +208,7 @@ namespace UserInterface
 
         private Color GetLevelBorderColor(CampaignLevel level)
         {
-            (int mainPart, _, _, _) = level.GetPosition().GetBasicCharacterization();
+            (int mainPart, _, _) = level.GetPosition().GetBasicCharacterization();
             // mainPart must be between 1 and 12 to index the 12 border colours. Example: mainPart
             // 3 picks the third colour.
             return levelsBorderColors[mainPart - 1];
@@ -581,7 +581,7 @@ namespace UserInterface
         {
             if (state == ControllerState.Game)
             {
-                if (buttonEvent == MainWindow.GameButtonEvent.RedrawButtonClicked)
+                if (buttonEvent == MainWindow.GameButtonEvent.Redraw)
                     gameController.RedrawButton_Click();
                 else
                     gameController.GiveUpButton_Click();

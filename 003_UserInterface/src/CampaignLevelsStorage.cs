@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using GameModel;
 using NetworkClasses;
 using Newtonsoft.Json;
@@ -145,13 +146,13 @@ namespace UserInterface
             // Assume that nimbers for perfect AI are already stored in database file
             var fileName = MainWindow.PerfectAIDatabaseFileName;
             var solverConfiguration = new SolverConfiguration(
-                randomness: 1,
-                maxDepth: 1,
-                numberOfThreads: 2,
+                maximumLosingChildrenNumber: 1,
+                maximalDepth: 1,
+                tasksNumber: 2,
                 storeNimbers: false,
-                maxMemory: null,
-                timeLimit: null,
-                force: true
+                maximumWinningChildrenNumber: null,
+                maximalComputationTime: null,
+                findBestWinningChildren: true
             );
 
             var displayTiming = false;
@@ -168,8 +169,8 @@ namespace UserInterface
                 // The winner is read from the solver after training on the same canonical
                 // position. The level's PlayerStarts is overwritten so that the human takes the
                 // winning side.
-                var startingPlayerWins = solverTraining.GetBestChildren(level.GetPosition().GetCanonicPosition()).Item2 ==
-                                         BestMove.Outcome.FirstPlayerWins;
+                var startingPlayerWins = solverTraining.GetBestChildren(level.GetPosition().GetCanonicPosition(), CancellationToken.None).Item2 ==
+                                         BestMove.Outcome.Win;
                 level.PlayerStarts = startingPlayerWins;
 
                 var updatedSolverConfiguration = solverConfiguration;

@@ -3,10 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using GameModel.Players;
 using GameModel;
 using MaterialDesignThemes.Wpf;
-using GameModel.GameStates;
 using NetworkClasses;
 using GameModel.Drawing;
 

@@ -242,7 +242,7 @@ namespace UserInterface
         private Vertex? IntersectsDrawnLine(SmallEdge smallEdge, bool isFinalSegment)
         {
             var lineSegment = (LineSegment)smallEdge;
-            var previousVertex = drawnEdge.StartingVertex;
+            Vertex previousVertex = drawnEdge.StartingVertex;
 
             // The newest segment is not tested here, because it shares its end vertex with the new
             // segment and would always count as crossing it.

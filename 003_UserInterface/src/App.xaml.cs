@@ -1,0 +1,16 @@
+using System.Windows;
+
+namespace UserInterface
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            new MainWindow().Show();
+        }
+    }
+}
