@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -14,14 +15,14 @@ namespace GameTests
         /// Draws a move as the program does: the line starts at a spot, takes the points in turn
         /// and ends at a spot in the region of its first point.
         /// </summary>
-        internal static void DrawLine(Position position, GameVertex start, GameVertex end, params (double x, double y)[] points)
+        internal static IEnumerable<SmallEdge> DrawLine(Position position, GameVertex start, GameVertex end, params (double x, double y)[] points)
         {
             position.StartEdgeDrawing(start, Edge.EdgeType.FirstPlayerEdge);
             foreach (var (x, y) in points)
             {
                 position.AddVertexToDrawnEdge(new Vertex(new RelativePoint(x, y)));
             }
-            position.FinishEdgeDrawing(position.GetPointsRegion(new RelativePoint(points[0].x, points[0].y)), end, true);
+            return position.FinishEdgeDrawing(position.GetPointsRegion(new RelativePoint(points[0].x, points[0].y)), end, true);
         }
 
         internal static (double, double)[] Line(double fromX, double toX, double y, int steps)

@@ -8,17 +8,10 @@ namespace GameTests
 {
     public class JsonTests
     {
-        /// <summary>
-        /// Draws a move as the UI does: the region is the one of the first point along the way.
-        /// </summary>
         private static IEnumerable<SmallEdge> Draw(Position position, int from, int to, params (double x, double y)[] points)
         {
             var vertices = position.GameVertices.ToList();
-            position.StartEdgeDrawing(vertices[from], Edge.EdgeType.FirstPlayerEdge);
-            foreach (var (x, y) in points)
-                position.AddVertexToDrawnEdge(new Vertex(new RelativePoint(x, y)));
-            var region = position.GetPointsRegion(new RelativePoint(points[0].x, points[0].y));
-            return position.FinishEdgeDrawing(region, vertices[to], true);
+            return GameModelTests.DrawLine(position, vertices[from], vertices[to], points);
         }
 
         /// <summary>
