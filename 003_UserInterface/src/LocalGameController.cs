@@ -227,14 +227,11 @@ namespace UserInterface
             RelativePoint point = GetPointerPoint(e);
             if (e.ButtonState == MouseButtonState.Pressed)
             {
-                // The canvas keeps the mouse while the line is drawn, so the release comes here
-                // even outside it.
-                if (!LineIsDrawn() && edgeDrawer.StartDrawing(point, GetMoverEdgeType()))
-                    canvas.CaptureMouse();
+                if (!LineIsDrawn())
+                    edgeDrawer.StartDrawing(point, GetMoverEdgeType());
             }
             else if (LineIsDrawn())
             {
-                canvas.ReleaseMouseCapture();
                 if (edgeDrawer.FinishDrawing(point, true) == null)
                     edgeDrawer.CancelDrawing();
                 else
