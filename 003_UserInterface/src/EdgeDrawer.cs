@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using GameModel.Drawing;
 
 namespace UserInterface
@@ -95,9 +96,10 @@ namespace UserInterface
             if (endingVertex == null)
                 return null;
 
-            // A line that loops back to its own start needs at least three inner vertices to
-            // enclose anything.
-            if (drawnEdge.StartingVertex == endingVertex && drawnEdge.InnerVertices.Count < 3)
+            // A line that loops back to its own start needs at least three inner vertices, not all
+            // on one line with the start, to enclose anything.
+            if (drawnEdge.StartingVertex == endingVertex && (drawnEdge.InnerVertices.Count < 3 ||
+                new Polygon(drawnEdge.InnerVertices.Prepend(drawnEdge.StartingVertex).ToArray()).GetOrientation() == Polygon.Orientation.Unknown))
                 return null;
 
             // The region is taken from the midpoint when no segment has fixed it yet, for example

@@ -77,6 +77,36 @@ namespace GameTests
         }
 
         [Fact]
+        public void LoopWithNoAreaIsRefusedAndAStrokeTurningBackIsCutBack()
+        {
+            var position = new Position(2);
+            var a = position.GameVertices.First();
+            var drawer = new EdgeDrawer(position);
+
+            // Out along a straight line and released back on the same spot: the loop encloses
+            // nothing, so it is refused and the line stays open.
+            Assert.True(drawer.StartDrawing(a.Point, Edge.EdgeType.FirstPlayerEdge));
+            drawer.MoveTo(At(a.Point, -0.12, -0.09));
+            int outward = DrawnLine(position).Length;
+            Assert.Null(drawer.FinishDrawing(a.Point, true));
+            Assert.True(LineIsOpen(position));
+
+            // Straight back toward the spot: the stroke folds onto itself and is cut back.
+            drawer.MoveTo(At(a.Point, -0.06, -0.045));
+            Assert.True(DrawnLine(position).Length < outward);
+
+            // Around an area from the same spot, the loop is taken.
+            drawer.CancelDrawing();
+            Assert.True(drawer.StartDrawing(a.Point, Edge.EdgeType.FirstPlayerEdge));
+            drawer.MoveTo(At(a.Point, -0.1, 0));
+            drawer.MoveTo(At(a.Point, -0.1, 0.1));
+            drawer.MoveTo(At(a.Point, 0, 0.1));
+            drawer.MoveTo(At(a.Point, 0, 0.04));
+            Assert.NotNull(drawer.FinishDrawing(a.Point, true));
+            Assert.Equal(2, position.GetRegions().Count());
+        }
+
+        [Fact]
         public void CustomMapsAreAddedStoredReadBackAndRemoved()
         {
             string fileName = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid() + ".json");

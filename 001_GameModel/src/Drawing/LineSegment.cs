@@ -108,9 +108,10 @@ namespace GameModel.Drawing
             var distanceA = new RelativeValue(a.DistanceFrom(new RelativePoint(0, 0)));
             var distanceB = new RelativeValue(b.DistanceFrom(new RelativePoint(0, 0)));
 
-            // Result is in radians, between 0 and pi, with no sign. A zero-length segment makes
-            // the divisor zero.
-            return System.Math.Acos((a.X * b.X + a.Y * b.Y) / (distanceA.Value * distanceB.Value));
+            // Result is in radians, between 0 and pi, with no sign. The cosine is clamped, as
+            // rounding can take it past 1 for parallel segments. A zero-length segment makes the
+            // divisor zero.
+            return System.Math.Acos(System.Math.Clamp((a.X * b.X + a.Y * b.Y) / (distanceA.Value * distanceB.Value), -1, 1));
         }
 
         public static bool VertexInTriangle(RelativePoint a, RelativePoint b, RelativePoint c, Vertex vertex)
