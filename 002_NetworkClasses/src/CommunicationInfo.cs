@@ -1,4 +1,7 @@
+using System;
+using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 
 namespace NetworkClasses
 {
@@ -7,6 +10,26 @@ namespace NetworkClasses
 		public const int ConnectionPort = 20100;
 		public const string NewLine = "\n";
 		public static readonly JsonSerializerSettings JsonSettings =
-			new JsonSerializerSettings {MaxDepth = null, TypeNameHandling = TypeNameHandling.Auto, PreserveReferencesHandling = PreserveReferencesHandling.All };
+			new JsonSerializerSettings {MaxDepth = null, TypeNameHandling = TypeNameHandling.Auto, PreserveReferencesHandling = PreserveReferencesHandling.All, SerializationBinder = new GameTypesBinder() };
+
+		/// <summary>
+		/// Lets the type names in received JSON name only the game's own types, so that a packet
+		/// cannot make the deserializer create any other type.
+		/// </summary>
+		private class GameTypesBinder : DefaultSerializationBinder
+		{
+			public override Type BindToType(string? assemblyName, string typeName)
+			{
+				Type? type = assemblyName == typeof(GameModel.Drawing.Position).Assembly.GetName().Name || assemblyName == typeof(CommunicationInfo).Assembly.GetName().Name
+					? base.BindToType(assemblyName, typeName) : null;
+				if (type == null || !IsGameType(type))
+					throw new JsonSerializationException($"Type '{typeName}' is not a game type.");
+				return type;
+			}
+
+			private static bool IsGameType(Type type) =>
+				(type.Assembly == typeof(GameModel.Drawing.Position).Assembly || type.Assembly == typeof(CommunicationInfo).Assembly)
+				&& type.GetGenericArguments().All(IsGameType);
+		}
 	}
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using GameModel.Drawing;
 using NetworkClasses;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace GameTests
@@ -63,6 +64,9 @@ namespace GameTests
             Assert.Equal(Edge.EdgeType.SecondPlayerEdge, received.EdgeType);
             Assert.Equal(smallEdges.Select(e => (e.First.Point.X, e.First.Point.Y, e.Second.Point.X, e.Second.Point.Y)),
                 received.DrawnEdgeSmallEdges.Select(e => (e.First.Point.X, e.First.Point.Y, e.Second.Point.X, e.Second.Point.Y)));
+
+            // A message may name only the game's own types.
+            Assert.Throws<JsonSerializationException>(() => "{\"$type\":\"System.Object, System.Private.CoreLib\"}".FromJson<object>());
         }
     }
 }
