@@ -313,14 +313,18 @@ namespace GameModel
             var delta2 = delta;
             foreach (var secondEdge in position.Edges)
             {
+                // The edge's own inner vertices are left out, as in the whole-picture pass; a
+                // vertex against itself would give a non-finite force.
+                if (secondEdge == edge)
+                    continue;
                 foreach (var secondInnerVertex in secondEdge.InnerVertices)
                 {
                     foreach (var innerVertex in edge.InnerVertices)
                     {
                         var repulsionForceValue =
                             ComputeRepulsionForce(innerVertex.Point, secondInnerVertex.Point, delta2);
-                        secondInnerVertex.RedrawingInfo.Force =
-                            secondInnerVertex.RedrawingInfo.Force.Add(repulsionForceValue);
+                        innerVertex.RedrawingInfo.Force =
+                            innerVertex.RedrawingInfo.Force.Add(repulsionForceValue);
                     }
                 }
             }

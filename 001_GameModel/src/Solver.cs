@@ -108,10 +108,11 @@ namespace GameModel
         /// </summary>
         public (List<BestMove>, BestMove.Outcome) GetBestChildren(Position position, CancellationToken cancellationToken)
         {
-            if (Config.MaximalComputationTime is not null)
+            using var timeoutCancellationTokenSource = Config.MaximalComputationTime is not null ? new CancellationTokenSource(Config.MaximalComputationTime.Value) : null;
+            using var linkedCancellationTokenSource = timeoutCancellationTokenSource is not null ? CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutCancellationTokenSource.Token) : null;
+            if (linkedCancellationTokenSource is not null)
             {
-                var timeoutCancellationTokenSource = new CancellationTokenSource(Config.MaximalComputationTime.Value);
-                cancellationToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, timeoutCancellationTokenSource.Token).Token;
+                cancellationToken = linkedCancellationTokenSource.Token;
             }
 
             List<PositionChild> children;
@@ -233,7 +234,8 @@ namespace GameModel
                     cancellationToken.ThrowIfCancellationRequested();
 
                     int doneIndex = Task.WaitAny(tasks.Select(x => x.task).ToArray());
-                    var result = tasks[doneIndex].task.Result;
+                    // GetResult throws a task's cancellation as it is, for the catch below.
+                    var result = tasks[doneIndex].task.GetAwaiter().GetResult();
                     Couple.Outcome resultToken = result.outcome;
                     OpenedCouple? depended = result.waitingFor;
                     if (depended is not null)
@@ -289,6 +291,10 @@ namespace GameModel
                     {
                         cancellationTokenSource.Dispose();
                     }).Wait();
+                }
+                else
+                {
+                    cancellationTokenSource.Dispose();
                 }
             }
             return losingChildren;
@@ -347,7 +353,7 @@ namespace GameModel
         /// <summary>
         /// Gives the fraction of this child's own moves that are not losing for the mover. For
         /// example, 8 moves with 2 losing give 6/8 = 0.75, which is high when the opponent has few
-        /// winning replies. It is 0 when there are no moves, since the opponent to move has already
+        /// winning replies. It is 1 when there are no moves, since the opponent to move has already
         /// lost.
         /// </summary>
         private double GetPositionFailChance(PositionChild position, CancellationToken cancellationToken)
@@ -355,7 +361,7 @@ namespace GameModel
             int childrenNumber = position.ComputeChildren(false, true, true).Count;
             if (childrenNumber == 0)
             {
-                return 0;
+                return 1;
             }
 
             int losingChildrenNumber = GetLosingChildren(position, cancellationToken, findAllLosingChildren: true).Count;

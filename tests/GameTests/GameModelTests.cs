@@ -115,6 +115,62 @@ namespace GameTests
             Assert.All(position.Vertices, v => Assert.InRange(v.Point.Y, 0, 1));
         }
 
+        [Fact]
+        public void RedrawnEdgeIsPushedAwayFromTheLineBesideIt()
+        {
+            Position position = new Position(2);
+            GameVertex a = position.GameVertices.First();
+            GameVertex b = position.GameVertices.Last();
+            DrawLine(position, a, b, Line(a.Point.X, b.Point.X, 0.5, 12));
+            DrawLine(position, a, b, Line(a.Point.X, b.Point.X, 0.53, 12));
+            Edge edge = position.Edges.Last();
+
+            // One step with no edge forces: the vertices of the line below push the edge up.
+            new PositionRedrawer(position).RedrawEdge(edge, 1, null, new RelativeValue(0.05), new RelativeValue(0));
+
+            Assert.All(edge.InnerVertices, v => Assert.True(v.Point.Y > 0.53));
+        }
+
+        [Fact]
+        public void ShapesHoldForReversedEdgesRaysAlongASideAndCornersInAnyOrder()
+        {
+            Position position = new Position(2);
+            Edge.ReversedEdge reversed = new Edge(position.GameVertices.First(),
+                new[] { new Vertex(new RelativePoint(0.6, 0.6)), new Vertex(new RelativePoint(0.4, 0.6)) }, position.GameVertices.Last()).Reverse();
+            Assert.Equal(reversed.GetFirstSmallEdge(), reversed.GetSmallEdges().First());
+            Assert.Equal(reversed.GetLastSmallEdge(), reversed.GetSmallEdges().Last());
+
+            // An L shape: a point level with the step is inside, one beside the step is not.
+            Polygon l = new Polygon(new[] { (0, 0), (0.2, 0), (0.2, 0.1), (0.1, 0.1), (0.1, 0.2), (0, 0.2) }
+                .Select(p => new Vertex(new RelativePoint(p.Item1, p.Item2))).ToArray());
+            Assert.True(l.ContainsPoint(new RelativePoint(0.05, 0.1)));
+            Assert.False(l.ContainsPoint(new RelativePoint(0.15, 0.15)));
+
+            Assert.True(new Rectangle(new RelativePoint(1, 1), new RelativePoint(0, 0)).ContainsPoint(new RelativePoint(0.5, 0.5)));
+        }
+
+        [Fact]
+        public void CanonicalTextWithLongLetterNamesReadsBackTheSame()
+        {
+            foreach (string line in new[] { "m(20)m(20)", "n(30)n(30)" })
+            {
+                Assert.Equal(line, GameModel.Canonic.Vertex.CreatePosition(line).ToString());
+            }
+        }
+
+        [Fact]
+        public void SolverAnswersWhenCutShortOrNotAllowedToSearch()
+        {
+            // Two tasks stopped by their 20 ms while they are still searching.
+            var parallel = new SolverConfiguration(2, null, null, false, null, TimeSpan.FromMilliseconds(20), false);
+            Assert.NotEmpty(new NimberSolver(parallel).GetBestChildren(new Position(6).GetCanonicPosition(), CancellationToken.None).Item1);
+
+            // With no depth, the move that leaves the opponent no move still scores highest.
+            var noDepth = new SolverConfiguration(1, null, null, true, 0, null, false);
+            var (moves, _) = new NimberSolver(noDepth).GetBestChildren(GameModel.Canonic.Vertex.CreatePosition("2AB|AB"), CancellationToken.None);
+            Assert.Equal(moves.Max(m => m.Value), moves.Single(m => m.ChosenChild.ComputeChildren().Count == 0).Value);
+        }
+
         [Theory]
         [InlineData(2, BestMove.Outcome.Loss)]
         [InlineData(3, BestMove.Outcome.Win)]

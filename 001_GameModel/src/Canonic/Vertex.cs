@@ -83,7 +83,7 @@ namespace GameModel.Canonic {
 
         /// <summary>
         /// Writes one vertex in text form; a letter index past the compact alphabet must use the
-        /// parenthesised form, for example name 20 becomes "m(20)".
+        /// parenthesised form, for example name 20 (index 16) becomes "m(16)".
         /// </summary>
         internal void AddToBuilder(StringBuilder builder, bool Use1RegCompact, bool Use2RegCompact) {
             if (Name == _0VertexName) {
@@ -110,9 +110,8 @@ namespace GameModel.Canonic {
                 else {
                     builder.Append(_1RegionExtensionChar);
                     builder.Append('(');
-                    // Writes the full name, not the index, which CreatePosition reads back as an
-                    // index; callers must keep the two forms consistent.
-                    builder.Append(Name.ToString());
+                    // Writes the index, as CreatePosition reads it back.
+                    builder.Append((Name - First1RegionVertexName).ToString());
                     builder.Append(')');
                 }
                 return;
@@ -124,7 +123,7 @@ namespace GameModel.Canonic {
                 else {
                     builder.Append(_2RegionExpansionChar);
                     builder.Append('(');
-                    builder.Append(Name.ToString());
+                    builder.Append(Get_2RegVertex_Index().ToString());
                     builder.Append(')');
                 }
                 return;
@@ -175,8 +174,8 @@ namespace GameModel.Canonic {
         }
 
         /// <summary>
-        /// Orders non-letters by name, but treats letters only by region kind: 1-region before
-        /// 2-region, and any two letters of the same kind as equal.
+        /// Orders non-letters by name, but treats letters only by kind: 1-region letters, then
+        /// child letters, then 2-region letters, and any two letters of the same kind as equal.
         /// </summary>
         public int PseudoCompareTo(Vertex other) {
             int thisName = Name;
@@ -187,7 +186,9 @@ namespace GameModel.Canonic {
             }
 
             if (Is1RegVertex() && !other.Is1RegVertex()) return -1;
+            else if (!Is1RegVertex() && other.Is1RegVertex()) return 1;
             else if (Is2RegVertex() && !other.Is2RegVertex()) return 1;
+            else if (!Is2RegVertex() && other.Is2RegVertex()) return -1;
             else return 0;
         }
 
@@ -571,8 +572,7 @@ namespace GameModel.Canonic {
         }
 
         /// <summary>
-        /// Index 0 maps to the first name of the range; the check allows indices past the range,
-        /// which then land in other name ranges.
+        /// Index 0 maps to the first name of the range; an index past the range throws.
         /// </summary>
         public static Vertex Create_1RegVertex(int index) {
             return InvalidVertex.Rename_1RegVertex(index);
@@ -583,7 +583,7 @@ namespace GameModel.Canonic {
         }
 
         public Vertex Rename_1RegVertex(int index) {
-            if (index > Last1RegionVertexName) {
+            if (index > Last1RegionVertexName - First1RegionVertexName) {
                 throw new Exception("Out of 1-region names.");
             }
             int newVertexName = First1RegionVertexName + index;
@@ -591,7 +591,7 @@ namespace GameModel.Canonic {
         }
 
         public Vertex Rename_2RegVertex(int index) {
-            if (index > Last2RegionVertexName) {
+            if (index > Last2RegionVertexName - First2RegionVertexName) {
                 throw new Exception("Out of 2-region names.");
             }
             int newVertexName = First2RegionVertexName + index;

@@ -392,12 +392,11 @@ namespace GameModel.Drawing
             }
 
             /// <summary>
-            /// Returns the image's small edges in the image's own order and direction, not
-            /// reversed.
+            /// Returns the image's small edges in reverse order, each one reversed.
             /// </summary>
             public IEnumerable<SmallEdge> GetSmallEdges()
             {
-                return Image.GetSmallEdges();
+                return Image.GetSmallEdges().Reverse().Select(smallEdge => smallEdge.Reverse());
             }
 
             IEdge IEdge.Reverse()

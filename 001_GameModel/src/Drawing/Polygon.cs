@@ -85,10 +85,16 @@ namespace GameModel.Drawing
                     
                     // Where the ray passes exactly through this edge's first vertex, that crossing
                     // is counted only when the neighbouring vertices lie on opposite sides of the
-                    // ray. This keeps a touching vertex from adding a crossing.
+                    // ray. This keeps a touching vertex from adding a crossing. The previous
+                    // neighbour is the last vertex before any run of vertices on the ray's line.
                     if (LineSegment.GetTripletOrientation(ray.First, ray.Second, ls.First) == LineSegment.Orientation.Collinear)
                     { 
-                        var orientation1 = LineSegment.GetTripletOrientation(ray.First, ray.Second, this.vertices[(i - 1 + this.vertices.Length) % this.vertices.Length].Point);
+                        var previous = (i - 1 + this.vertices.Length) % this.vertices.Length;
+                        while (previous != i && LineSegment.GetTripletOrientation(ray.First, ray.Second, this.vertices[previous].Point) == LineSegment.Orientation.Collinear)
+                        {
+                            previous = (previous - 1 + this.vertices.Length) % this.vertices.Length;
+                        }
+                        var orientation1 = LineSegment.GetTripletOrientation(ray.First, ray.Second, this.vertices[previous].Point);
                         var orientation2 = LineSegment.GetTripletOrientation(ray.First, ray.Second, ls.Second);
                         
                         // only a previous vertex on a different side than the following one counts

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 
 namespace GameModel.Drawing
@@ -25,8 +26,8 @@ namespace GameModel.Drawing
         /// <param name="second">Second point.</param>
         public Rectangle(RelativePoint first, RelativePoint second)
         {
-            Left = first;
-            Right = second;
+            Left = new RelativePoint(Math.Min(first.X, second.X), Math.Min(first.Y, second.Y));
+            Right = new RelativePoint(Math.Max(first.X, second.X), Math.Max(first.Y, second.Y));
         }
 
         /// <summary>
