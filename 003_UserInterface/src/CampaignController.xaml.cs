@@ -635,14 +635,14 @@ namespace UserInterface
                     if (chosenComputerDifficulty > nextLevel.HighestOpenedDifficulty)
                     {
                         nextLevel.HighestOpenedDifficulty = chosenComputerDifficulty;
-                        // The index moves forward only when the next level can be browsed. Then
-                        // "Next level" starts it through StartGame. A win on the last shown level
-                        // only updates the crown entry and keeps the index in place.
-                        if (CurrentLevelIndex < StoredLevels.Levels.Count - 2)
-                        {
-                            PlayAgainNextButton.Content = "Next level";
-                            CurrentLevelIndex++;
-                        }
+                    }
+                    // The index moves forward only when the next level can be browsed. Then
+                    // "Next level" starts it through StartGame. A win on the last shown level
+                    // only updates the crown entry and keeps the index in place.
+                    if (CurrentLevelIndex < StoredLevels.Levels.Count - 2)
+                    {
+                        PlayAgainNextButton.Content = "Next level";
+                        CurrentLevelIndex++;
                     }
                 }
             }

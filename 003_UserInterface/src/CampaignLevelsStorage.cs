@@ -58,7 +58,7 @@ namespace UserInterface
                 var numberOfPointsLeftToDraw1 = numberOfDots1 + numberOfLines1;
                 var numberOfPointsLeftToDraw2 = numberOfDots2 + numberOfLines2;
                 if (numberOfPointsLeftToDraw1 != numberOfPointsLeftToDraw2)
-                    return numberOfPointsLeftToDraw2.CompareTo(numberOfPointsLeftToDraw1);
+                    return numberOfPointsLeftToDraw1.CompareTo(numberOfPointsLeftToDraw2);
                 if (numberOfLines1 != numberOfLines2)
                     return numberOfLines1.CompareTo(numberOfLines2);
                 if (numberOfDots1 != numberOfDots2)

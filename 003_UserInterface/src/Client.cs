@@ -126,6 +126,8 @@ namespace UserInterface
             }
             else
             {
+                // The socket that failed to connect is released.
+                client.Close();
                 lock (forceDisconnectLock)
                 {
                     if (!forceDisconnect)
