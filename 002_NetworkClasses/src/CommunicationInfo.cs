@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -18,9 +19,12 @@ namespace NetworkClasses
 		/// </summary>
 		private class GameTypesBinder : DefaultSerializationBinder
 		{
+			private static readonly Assembly[] GameAssemblies = { typeof(GameModel.Drawing.Position).Assembly, typeof(CommunicationInfo).Assembly };
+
 			public override Type BindToType(string? assemblyName, string typeName)
 			{
-				Type? type = assemblyName == typeof(GameModel.Drawing.Position).Assembly.GetName().Name || assemblyName == typeof(CommunicationInfo).Assembly.GetName().Name
+				// The assembly is checked by name first, so that no other assembly is loaded.
+				Type? type = GameAssemblies.Any(assembly => assembly.GetName().Name == assemblyName)
 					? base.BindToType(assemblyName, typeName) : null;
 				if (type == null || !IsGameType(type))
 					throw new JsonSerializationException($"Type '{typeName}' is not a game type.");
@@ -28,8 +32,7 @@ namespace NetworkClasses
 			}
 
 			private static bool IsGameType(Type type) =>
-				(type.Assembly == typeof(GameModel.Drawing.Position).Assembly || type.Assembly == typeof(CommunicationInfo).Assembly)
-				&& type.GetGenericArguments().All(IsGameType);
+				GameAssemblies.Contains(type.Assembly) && type.GetGenericArguments().All(IsGameType);
 		}
 	}
 }
