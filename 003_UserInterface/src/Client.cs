@@ -77,7 +77,7 @@ namespace UserInterface
         /// A failed connect raises ClientConnectingFailed unless ForceDisconnect was called
         /// meanwhile; it never throws SocketException to the caller.
         /// </summary>
-        public async Task ConnectAsync(IPAddress serverIP, int port = 20100)
+        public async Task ConnectAsync(IPAddress serverIP, int port = CommunicationInfo.ConnectionPort)
         {
             forceDisconnect = false;
             // The socket must match the address family of serverIP, otherwise connecting an IPv6
@@ -311,7 +311,7 @@ namespace UserInterface
                     disconnected = true;
                     break;
                 }
-                Thread.Sleep(1000);
+                Thread.Sleep(Packet.HeartBeatFrequency);
 
                 SendPacket(new Packet(Packet.ID.Heartbeat));
             }
@@ -401,7 +401,7 @@ namespace UserInterface
         private void SendPacketsInQueue()
         {
             // Lines end with a single \n, matching the line-by-line reads on the other side.
-            StreamWriter writer = new(client.GetStream()){ NewLine = "\n" };
+            StreamWriter writer = new(client.GetStream()){ NewLine = CommunicationInfo.NewLine };
             Task sending = null;
             while (running)
             {
@@ -455,8 +455,8 @@ namespace UserInterface
         private async Task<Packet?> ReceivePacketAsync(StreamReader reader)
         {
             // Each packet is one JSON line; ReadLineAsync returns null only at end of stream.
-            string jsonArray = await reader.ReadLineAsync();
-            if(jsonArray == null)
+            string jsonLine = await reader.ReadLineAsync();
+            if(jsonLine == null)
             {
                 // client wants to close the connection with us and is shuting down the stream
                 // none of the stream's endpoint are acssessable anymore
@@ -467,7 +467,7 @@ namespace UserInterface
             {
                 lastReceivedPacketTime = DateTime.Now;
             }
-            return jsonArray.FromJson<Packet>();
+            return jsonLine.FromJson<Packet>();
         }
 
         
