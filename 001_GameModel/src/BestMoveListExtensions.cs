@@ -43,11 +43,11 @@ namespace GameModel
                 // For example, with weights 2 and 3, a draw of 1 or 2 picks the first move and a
                 // draw of 3 to 5 picks the second.
                 var moveChoice = random.Next(1, weightsSum + 1); // it should not return 0 (it is not possible to win if there is only loss moves)
-                var chosenVariant = 0;
+                var cumulativeWeight = 0;
                 foreach (var bestMove in winBestMoves)
                 {
-                    chosenVariant += bestMove.Value;
-                    if (moveChoice <= chosenVariant)
+                    cumulativeWeight += bestMove.Value;
+                    if (moveChoice <= cumulativeWeight)
                     {
                         return (bestMove.ChosenChild, bestMove.ChosenChild.CorrespondingMove);
                     }

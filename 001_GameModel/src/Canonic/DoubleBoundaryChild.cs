@@ -13,9 +13,9 @@ namespace GameModel.Canonic
             BoundaryFragment = new Boundary(boundaryVertices);
         }
 
-        public static DoubleBoundaryChild CreateChild(Boundary boundary, int rotationSize)
+        public static DoubleBoundaryChild CreateChild(Boundary boundary, int rotationShift)
         {
-            List<Vertex> rotationVertices = boundary.Vertices.GetRotation(rotationSize).ToList();
+            List<Vertex> rotationVertices = boundary.Vertices.GetRotation(rotationShift).ToList();
 
             // The first vertex of the rotation is the end where the boundary is cut; its renamed
             // form is written back at index 0 and, except for 0-vertices, also appended so the

@@ -25,7 +25,7 @@ namespace GameModel.Canonic
         public static Position CreatePosition(Drawing.Position drawingPosition)
         {
             Dictionary<Drawing.Vertex, int> gameVertices = new Dictionary<Drawing.Vertex, int>();
-            int maxVertexName = 0;
+            int nextVertexName = 0;
 
             List<Region> result = new List<Region>();
             foreach (Drawing.Region drawingRegion in drawingPosition.GetRegions())
@@ -37,7 +37,7 @@ namespace GameModel.Canonic
                     for (int i = 0; i < drawingBoundary.GameVerticesChain.Count; i++)
                     {
                         Drawing.GameVertex drawingVertex = drawingBoundary.GameVerticesChain[i];
-                        if (drawingVertex.Lives == 3)
+                        if (drawingVertex.Lives == Drawing.GameVertex.SingletonVertexInitialLives)
                             boundary.Add(Vertex.Create_0Vertex().ToConnected(i, drawingBoundary));
                         else if (drawingVertex.Lives == 2)
                             boundary.Add(Vertex.Create_1Vertex().ToConnected(i, drawingBoundary));
@@ -49,9 +49,9 @@ namespace GameModel.Canonic
                                 boundary.Add(Vertex.Create_2RegVertex(value).ToConnected(i, drawingBoundary));
                             else
                             {
-                                boundary.Add(Vertex.Create_2RegVertex(maxVertexName).ToConnected(i, drawingBoundary));
-                                gameVertices.Add(drawingVertex, maxVertexName);
-                                maxVertexName++;
+                                boundary.Add(Vertex.Create_2RegVertex(nextVertexName).ToConnected(i, drawingBoundary));
+                                gameVertices.Add(drawingVertex, nextVertexName);
+                                nextVertexName++;
                             }
                         }
                     }
@@ -59,7 +59,7 @@ namespace GameModel.Canonic
                         region.Add(new Boundary(boundary));
                 }
                 if (region.Count != 0)
-                    result.Add((Region)new Region(region, false).ToConnected(drawingRegion));
+                    result.Add(new Region(region, false).ToConnected(drawingRegion));
             }
             // With no regions left, the position is an empty list of lands and is not simplified.
             if (result.Count != 0)
@@ -159,19 +159,19 @@ namespace GameModel.Canonic
         /// </summary>
         public List<PositionChild> ComputeChildren(bool copyWithConnections=false, bool simplifyChildren=true, bool filterEqualChildren=true)
         {
-            Position positionBackup = CreateDeepCopy(true);
+            Position workingCopy = CreateDeepCopy(true);
             List<PositionChild> children = new List<PositionChild>();
 
             List<List<LandChild>> landChildren = new List<List<LandChild>>();
-            foreach (Land land in positionBackup.Lands)
+            foreach (Land land in workingCopy.Lands)
                 landChildren.Add(land.ComputeChildren());
 
             List<Land> overflowLands = new List<Land>();
-            for (int i = 0; i < positionBackup.Lands.Count; i++)
+            for (int i = 0; i < workingCopy.Lands.Count; i++)
             {
-                Land currentLand = positionBackup.Lands[i];
+                Land currentLand = workingCopy.Lands[i];
                 overflowLands.Clear();
-                foreach (Land overflowLand in positionBackup.Lands)
+                foreach (Land overflowLand in workingCopy.Lands)
                     if (overflowLand != currentLand)
                         overflowLands.Add(overflowLand);
 

@@ -246,7 +246,7 @@ namespace GameModel.Canonic
             // fragment are renamed to child-2 so that the two ends stay distinct.
             bool specialCase = vertices1[0].IsChild1Vertex() && vertices2[0].IsChild1Vertex();
 
-            List<Boundary> boundary2Vertices = new List<Boundary>();
+            List<Boundary> newRegionBoundaries = new List<Boundary>();
             List<Vertex> boundaryVertices = new List<Vertex>();
             for (int i = 0; i < vertices1.Count; i++)
             {
@@ -271,15 +271,15 @@ namespace GameModel.Canonic
 
             foreach (Boundary boundary in unusedBoundaries)
             {
-                boundary2Vertices.Add(boundary);
+                newRegionBoundaries.Add(boundary);
             }
             if (region is ConnectedRegion connectedRegion)
             {
-                boundary2Vertices.Add(new NewBoundary(boundaryVertices));
-                return new ConnectedRegionDoubleBoundaryChild(boundary2Vertices, region.ReversedOrientation, connectedRegion.ConnectedDrawingRegion, child1, child2);
+                newRegionBoundaries.Add(new NewBoundary(boundaryVertices));
+                return new ConnectedRegionDoubleBoundaryChild(newRegionBoundaries, region.ReversedOrientation, connectedRegion.ConnectedDrawingRegion, child1, child2);
             }
-            boundary2Vertices.Add(new Boundary(boundaryVertices));
-            return new RegionDoubleBoundaryChild(boundary2Vertices, region.ReversedOrientation, false);
+            newRegionBoundaries.Add(new Boundary(boundaryVertices));
+            return new RegionDoubleBoundaryChild(newRegionBoundaries, region.ReversedOrientation, false);
         }
 
         class ConnectedRegionDoubleBoundaryChild : RegionDoubleBoundaryChild

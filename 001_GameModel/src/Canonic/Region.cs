@@ -352,13 +352,13 @@ namespace GameModel.Canonic
 				var secondBundle = new List<Boundary>();
 				// Each mask from 0 to 2^n - 1 chooses a subset; n = 3 gives 8 ordered splits, from
 				// ({}, all) to (all, {}).
-				for (ulong k = SafePowerOfTwo(nonSingletonBoundaries.Count), powerOfTwo = 0; powerOfTwo < k; powerOfTwo++)
+				for (ulong subsetsCount = SafePowerOfTwo(nonSingletonBoundaries.Count), mask = 0; mask < subsetsCount; mask++)
 				{
 					firstBundle.Clear();
 					secondBundle.Clear();
 					for (int i = 0; i < nonSingletonBoundaries.Count; i++)
 					{
-						if ((powerOfTwo & PowerOfTwo(i)) == PowerOfTwo(i))
+						if ((mask & PowerOfTwo(i)) == PowerOfTwo(i))
 						{
 							firstBundle.Add(nonSingletonBoundaries[i]);
 						}

@@ -19,7 +19,7 @@ namespace GameModel.Canonic {
         private const char _3VertexChar = '3';
         /// <summary>
         /// Names 4..103 are the 1-region letters and 104..203 the 2-region letters; only the first
-        /// twelve of each range have a single-character form.
+        /// twelve 1-region ('a'..'l') and 25 2-region ('A'..'Y') names have a single-character form.
         /// </summary>
         private const int First1RegionVertexName = 4;
         private const int Last1RegionVertexName = 103;
@@ -328,7 +328,7 @@ namespace GameModel.Canonic {
             List<Land> lands
         ) {
             // BoundaryLevel is the lowest enum value, so this first step runs for every level.
-            if (closingLevel >= 0 && vertices.Count != 0) {
+            if (closingLevel >= ClosingLevel.BoundaryLevel && vertices.Count != 0) {
                 boundaries.Add(
                     new Boundary(
                         new List<Vertex>(vertices)
@@ -414,54 +414,54 @@ namespace GameModel.Canonic {
             ShorteningPattern currentPattern = ShorteningPattern.NoPattern;
             int anotherSingletonsCount = 0;
             foreach (char lineChar in line) {
-                if (currentPattern == ShorteningPattern.NoPattern && lineChar == '0') {
+                if (currentPattern == ShorteningPattern.NoPattern && lineChar == _0VertexChar) {
                     currentPattern = ShorteningPattern.FirstSingleton;
                     anotherSingletonsCount = 1;
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ShorteningPattern.NoPattern && lineChar != '0') {
+                else if (currentPattern == ShorteningPattern.NoPattern && lineChar != _0VertexChar) {
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ShorteningPattern.FirstSingleton && lineChar == '.') {
+                else if (currentPattern == ShorteningPattern.FirstSingleton && lineChar == BoundaryEndChar) {
                     currentPattern = ShorteningPattern.FirstBoundaryEnd;
                 }
-                else if (currentPattern == ShorteningPattern.FirstSingleton && lineChar != '.') {
+                else if (currentPattern == ShorteningPattern.FirstSingleton && lineChar != BoundaryEndChar) {
                     currentPattern = ShorteningPattern.NoPattern;
                     anotherSingletonsCount = 0;
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ShorteningPattern.FirstBoundaryEnd && lineChar == '0') {
+                else if (currentPattern == ShorteningPattern.FirstBoundaryEnd && lineChar == _0VertexChar) {
                     currentPattern = ShorteningPattern.AnotherSingleton;
                     anotherSingletonsCount = 2;
                     // The '*' is written as soon as the second singleton is seen; the count
                     // follows when the run ends.
-                    result.Append('*');
+                    result.Append(MultipleSingletonsNotationChar);
                 }
-                else if (currentPattern == ShorteningPattern.FirstBoundaryEnd && lineChar != '0') {
+                else if (currentPattern == ShorteningPattern.FirstBoundaryEnd && lineChar != _0VertexChar) {
                     currentPattern = ShorteningPattern.NoPattern;
                     anotherSingletonsCount = 0;
-                    result.Append('.');
+                    result.Append(BoundaryEndChar);
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ShorteningPattern.AnotherSingleton && lineChar == '.') {
+                else if (currentPattern == ShorteningPattern.AnotherSingleton && lineChar == BoundaryEndChar) {
                     currentPattern = ShorteningPattern.AnotherBoundaryEnd;
                 }
-                else if (currentPattern == ShorteningPattern.AnotherSingleton && lineChar != '.') {
+                else if (currentPattern == ShorteningPattern.AnotherSingleton && lineChar != BoundaryEndChar) {
                     currentPattern = ShorteningPattern.NoPattern;
                     result.Append(anotherSingletonsCount.ToString());
                     anotherSingletonsCount = 0;
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ShorteningPattern.AnotherBoundaryEnd && lineChar == '0') {
+                else if (currentPattern == ShorteningPattern.AnotherBoundaryEnd && lineChar == _0VertexChar) {
                     currentPattern = ShorteningPattern.AnotherSingleton;
                     anotherSingletonsCount++;
                 }
-                else if (currentPattern == ShorteningPattern.AnotherBoundaryEnd && lineChar != '0') {
+                else if (currentPattern == ShorteningPattern.AnotherBoundaryEnd && lineChar != _0VertexChar) {
                     currentPattern = ShorteningPattern.NoPattern;
                     // The boundary end that broke the run is written back after the count, e.g.
                     // "0.0.1" becomes "0*2.1".
                     result.Append(anotherSingletonsCount.ToString());
-                    result.Append('.');
+                    result.Append(BoundaryEndChar);
                     result.Append(lineChar);
                 }
             }
@@ -487,18 +487,18 @@ namespace GameModel.Canonic {
             ExpandingPattern currentPattern = ExpandingPattern.NoPattern;
             int singletonsCount = 0;
             foreach (char lineChar in line) {
-                if (currentPattern == ExpandingPattern.NoPattern && lineChar == '0') {
+                if (currentPattern == ExpandingPattern.NoPattern && lineChar == _0VertexChar) {
                     currentPattern = ExpandingPattern.FirstSingletonFound;
                 }
-                else if (currentPattern == ExpandingPattern.NoPattern && lineChar != '0') {
+                else if (currentPattern == ExpandingPattern.NoPattern && lineChar != _0VertexChar) {
                     result.Append(lineChar);
                 }
-                else if (currentPattern == ExpandingPattern.FirstSingletonFound && lineChar != '*') {
-                    result.Append('0');
+                else if (currentPattern == ExpandingPattern.FirstSingletonFound && lineChar != MultipleSingletonsNotationChar) {
+                    result.Append(_0VertexChar);
                     result.Append(lineChar);
                     currentPattern = ExpandingPattern.NoPattern;
                 }
-                else if (currentPattern == ExpandingPattern.FirstSingletonFound && lineChar == '*') {
+                else if (currentPattern == ExpandingPattern.FirstSingletonFound && lineChar == MultipleSingletonsNotationChar) {
                     currentPattern = ExpandingPattern.AsteriskFound;
                 }
                 else if (currentPattern == ExpandingPattern.AsteriskFound && lineChar >= '0' && lineChar <= '9') {
@@ -515,7 +515,7 @@ namespace GameModel.Canonic {
             }
 
             if (currentPattern == ExpandingPattern.FirstSingletonFound) {
-                result.Append('0');
+                result.Append(_0VertexChar);
             }
             else if (currentPattern == ExpandingPattern.AsteriskFound) {
                 ExpandZeroes(result, singletonsCount);
@@ -530,10 +530,10 @@ namespace GameModel.Canonic {
         /// </summary>
         private static void ExpandZeroes(StringBuilder builder, int numberOfZeroes) {
             if (numberOfZeroes <= 0) return;
-            builder.Append('0');
+            builder.Append(_0VertexChar);
             for (int zeroIndex = 1; zeroIndex < numberOfZeroes; zeroIndex++) {
-                builder.Append('.');
-                builder.Append('0');
+                builder.Append(BoundaryEndChar);
+                builder.Append(_0VertexChar);
             }
         }
         public bool IsSingleton() {
@@ -741,7 +741,7 @@ namespace GameModel.Canonic {
                     lettersCount++;
                 }
                 else if (vertex.Name == _0VertexName || vertex.Name == _1VertexName || vertex.Name == _2VertexName) {
-                    lives += 3 - vertex.Name;
+                    lives += MaximumDegree - vertex.Name;
                 }
             }
 
@@ -757,8 +757,8 @@ namespace GameModel.Canonic {
             if (IsLetterVertex()) {
                 return 1;
             }
-            else if (Name <= 2) {
-                return 3 - Name;
+            else if (Name <= _2VertexName) {
+                return MaximumDegree - Name;
             }
             else {
                 return 0;
