@@ -261,25 +261,25 @@ namespace GameModel.Drawing
                               RelativeValue defaultLength, 
                               int minimumInnerVerticesNumber)
         {
-            Vertex startingVertex = StartingVertex;
+            Vertex previousVertex = StartingVertex;
 
             for (int i = 0; i < innerVertices.Count - 1; i++)
             {
                 if (innerVertices.Count <= minimumInnerVerticesNumber) break;
 
-                if (startingVertex.Point.DistanceFrom(innerVertices[i + 1].Point).Value <= defaultLength.Value && 
-                    CanBeShorten(startingVertex, innerVertices[i], innerVertices[i + 1], graphVertices))
+                if (previousVertex.Point.DistanceFrom(innerVertices[i + 1].Point).Value <= defaultLength.Value && 
+                    CanBeShorten(previousVertex, innerVertices[i], innerVertices[i + 1], graphVertices))
                 {
                     if (removeVerticesFromList) graphVertices.Remove(innerVertices[i]);
 
-                    ShortenSmallEdges(startingVertex, innerVertices[i], innerVertices[i + 1], i);
+                    ShortenSmallEdges(previousVertex, innerVertices[i], innerVertices[i + 1], i);
                     // The next vertex has moved down into slot i, so the index is stepped back and
-                    // the same slot is tested again against the same starting vertex.
+                    // the same slot is tested again against the same previous vertex.
                     i--;
                 }
                 else
                 {
-                    startingVertex = innerVertices[i];
+                    previousVertex = innerVertices[i];
                 }           
             }
 
@@ -288,11 +288,11 @@ namespace GameModel.Drawing
                 // The last inner vertex is never removed while it is the only one.
                 if (innerVertices.Count <= 1 || innerVertices.Count <= minimumInnerVerticesNumber) return;
 
-                if (startingVertex.Point.DistanceFrom(EndingVertex.Point).Value <= defaultLength.Value && 
-                    CanBeShorten(startingVertex, innerVertices[innerVertices.Count - 1], EndingVertex, graphVertices))
+                if (previousVertex.Point.DistanceFrom(EndingVertex.Point).Value <= defaultLength.Value && 
+                    CanBeShorten(previousVertex, innerVertices[innerVertices.Count - 1], EndingVertex, graphVertices))
                 {
                     if (removeVerticesFromList && graphVertices != null) graphVertices.Remove(innerVertices[innerVertices.Count - 1]);
-                    ShortenSmallEdges(startingVertex, innerVertices[innerVertices.Count - 1], EndingVertex, innerVertices.Count - 1);
+                    ShortenSmallEdges(previousVertex, innerVertices[innerVertices.Count - 1], EndingVertex, innerVertices.Count - 1);
                 }
             }
         }

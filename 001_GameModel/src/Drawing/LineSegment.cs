@@ -35,10 +35,10 @@ namespace GameModel.Drawing
                 return point.DistanceFrom(projectedPoint.Value);
             }
 
-            var first = point.DistanceFrom(First);
-            var second = point.DistanceFrom(Second);
+            var distanceFromFirst = point.DistanceFrom(First);
+            var distanceFromSecond = point.DistanceFrom(Second);
 
-            return new RelativeValue(System.Math.Min(first.Value, second.Value));
+            return new RelativeValue(System.Math.Min(distanceFromFirst.Value, distanceFromSecond.Value));
         }
 
         /// <summary>
@@ -105,8 +105,8 @@ namespace GameModel.Drawing
             var a = new RelativePoint(Second.X - First.X, Second.Y - First.Y);
             var b = new RelativePoint(segment.Second.X - segment.First.X, segment.Second.Y - segment.First.Y);
 
-            var distanceA = new RelativeValue(a.DistanceFrom(new RelativePoint(0, 0)));
-            var distanceB = new RelativeValue(b.DistanceFrom(new RelativePoint(0, 0)));
+            var distanceA = a.DistanceFrom(new RelativePoint(0, 0));
+            var distanceB = b.DistanceFrom(new RelativePoint(0, 0));
 
             // Result is in radians, between 0 and pi, with no sign. The cosine is clamped, as
             // rounding can take it past 1 for parallel segments. A zero-length segment makes the
@@ -138,17 +138,17 @@ namespace GameModel.Drawing
             var pointVector = new RelativePoint(point.X - First.X, point.Y - First.Y);
 
             double dotProduct = lineVector.X * pointVector.X + lineVector.Y * pointVector.Y;
-            double lineVectorMagnitude = lineVector.X * lineVector.X + lineVector.Y * lineVector.Y;
+            double lineVectorSquaredLength = lineVector.X * lineVector.X + lineVector.Y * lineVector.Y;
 
-            // The projection parameter t is dotProduct / lineVectorMagnitude. It must lie in [0,
+            // The projection parameter t is dotProduct / lineVectorSquaredLength. It must lie in [0,
             // 1] for the foot to be on the segment. With First (0,0), Second (2,0) and point
             // (3,1), dot is 6 and the squared length is 4, so the result is null.
-            if (dotProduct < 0 || dotProduct > lineVectorMagnitude)
+            if (dotProduct < 0 || dotProduct > lineVectorSquaredLength)
             {
                 return null;
             }
 
-            return new RelativePoint(First.X + dotProduct * lineVector.X / lineVectorMagnitude, First.Y + dotProduct * lineVector.Y / lineVectorMagnitude);
+            return new RelativePoint(First.X + dotProduct * lineVector.X / lineVectorSquaredLength, First.Y + dotProduct * lineVector.Y / lineVectorSquaredLength);
         }
 
         public override string ToString()

@@ -224,15 +224,15 @@ namespace GameModel.Drawing
         /// starting vertex to the ending vertex, so it is reversed whenever the ring is walked the
         /// other way.
         /// </summary>
-        public static (Polygon polygon1, Polygon polygon2, bool direction) SplitPolygon(
+        public static (Polygon polygon1, Polygon polygon2, bool pathReversedInPolygon1) SplitPolygon(
             Polygon polygon,
             int startingIndex,
             int endingIndex,
             IList<Vertex> path,
             int polygon1Index = -1)
         {
-            var list1 = new List<Vertex>();
-            var list2 = new List<Vertex>();
+            var ringBetweenIndices = new List<Vertex>();
+            var ringOutsideIndices = new List<Vertex>();
 
             var reversePath = new Vertex[path.Count];
 
@@ -241,61 +241,60 @@ namespace GameModel.Drawing
                 reversePath[i] = path[path.Count - 1 - i];
             }
 
-            // True when the indices were given high to low. xStart and xEnd are always the smaller
-            // and larger index.
+            // True when the indices were given high to low.
             var direction = startingIndex > endingIndex;
-            var xStart = direction ? endingIndex : startingIndex;
-            var xEnd = direction ? startingIndex : endingIndex;
+            var smallerIndex = direction ? endingIndex : startingIndex;
+            var largerIndex = direction ? startingIndex : endingIndex;
 
-            for (var i = xStart; i <= xEnd; i++)
+            for (var i = smallerIndex; i <= largerIndex; i++)
             {
-                list1.Add(polygon[i]);
+                ringBetweenIndices.Add(polygon[i]);
             }
 
             var pathToUse = direction ? path : reversePath;
 
             for (var i = 0; i < pathToUse.Count; i++)
             {
-                list1.Add(pathToUse[i]);
+                ringBetweenIndices.Add(pathToUse[i]);
             }
 
-            for (var i = 0; i <= xStart; i++)
+            for (var i = 0; i <= smallerIndex; i++)
             {
-                list2.Add(polygon[i]);
+                ringOutsideIndices.Add(polygon[i]);
             }
 
             pathToUse = !direction ? path : reversePath;
             for (var i = 0; i < pathToUse.Count; i++)
             {
-                list2.Add(pathToUse[i]);
+                ringOutsideIndices.Add(pathToUse[i]);
             }
 
-            for (var i = xEnd; i < polygon.Length; i++)
+            for (var i = largerIndex; i < polygon.Length; i++)
             {
-                list2.Add(polygon[i]);
+                ringOutsideIndices.Add(polygon[i]);
             }
 
             Polygon polygonFirst;
             Polygon polygonSecond;
-            bool clockwise;
+            bool pathReversedInPolygon1;
 
             // The piece holding polygon1Index becomes polygon1. Without an index, or with one
-            // outside [xStart, xEnd], the outer ring goes first. The returned flag follows that
-            // choice.
-            if (polygon1Index == -1 || polygon1Index < xStart || polygon1Index > xEnd)
+            // outside [smallerIndex, largerIndex], the outer ring goes first. The returned flag
+            // follows that choice.
+            if (polygon1Index == -1 || polygon1Index < smallerIndex || polygon1Index > largerIndex)
             {
-                polygonFirst = new Polygon(list2.ToArray());
-                polygonSecond = new Polygon(list1.ToArray());
-                clockwise = direction;
+                polygonFirst = new Polygon(ringOutsideIndices.ToArray());
+                polygonSecond = new Polygon(ringBetweenIndices.ToArray());
+                pathReversedInPolygon1 = direction;
             }
             else
             {
-                polygonFirst = new Polygon(list1.ToArray());
-                polygonSecond = new Polygon(list2.ToArray());
-                clockwise = !direction;
+                polygonFirst = new Polygon(ringBetweenIndices.ToArray());
+                polygonSecond = new Polygon(ringOutsideIndices.ToArray());
+                pathReversedInPolygon1 = !direction;
             }
 
-            return (polygonFirst, polygonSecond, clockwise);
+            return (polygonFirst, polygonSecond, pathReversedInPolygon1);
         }
 
 

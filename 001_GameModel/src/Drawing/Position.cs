@@ -219,21 +219,21 @@ namespace GameModel.Drawing
 					{
 						var vertices = region.GetGameVertices();
 
-						bool firstContainsVertex = false;
-						bool secondContainsOtherVertex = false;
+						bool regionContainsVertex = false;
+						bool regionContainsOtherLivingVertex = false;
 						foreach (var innerVertex in vertices)
 						{
 							if (innerVertex == vertex)
 							{
-								firstContainsVertex = true;
+								regionContainsVertex = true;
 							}
 							else if(innerVertex.Lives > 0)
 							{
-								secondContainsOtherVertex = true;
+								regionContainsOtherLivingVertex = true;
 							}
 						}
 
-						if (firstContainsVertex && secondContainsOtherVertex)
+						if (regionContainsVertex && regionContainsOtherLivingVertex)
 						{
 							sharesRegion = true;
 							break;
@@ -282,7 +282,7 @@ namespace GameModel.Drawing
         {
             // This assumes three lives for each starting spot, minus one for each move of either
             // kind. With 4 spots, 2 SB moves and 1 DB move, the total is 12 - 3 = 9.
-            return initialSpotsNumber * 3 - sbMovesNumber - dbMovesNumber;
+            return initialSpotsNumber * GameVertex.SingletonVertexInitialLives - sbMovesNumber - dbMovesNumber;
         }
 
         #endregion

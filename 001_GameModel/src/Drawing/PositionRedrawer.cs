@@ -77,10 +77,10 @@ namespace GameModel.Drawing
                         throw new InvalidEnumArgumentException();
                 }
                 // Four consecutive zones, half of the circle, face each side; the index wraps
-                // through r.
+                // through WrapZoneIndex.
                 for (int j = 0; j < 4; j++)
                 {
-                    zones[r(UpdatingBaseZoneIndex + j)] = Math.Min(zones[r(UpdatingBaseZoneIndex + j)], surroundingZoneForSide);
+                    zones[WrapZoneIndex(UpdatingBaseZoneIndex + j)] = Math.Min(zones[WrapZoneIndex(UpdatingBaseZoneIndex + j)], surroundingZoneForSide);
                 }
             }
         }
@@ -106,9 +106,9 @@ namespace GameModel.Drawing
                 {
                     // Five zones centred on the direction of the projection; the ends are offset
                     // by four, which is the opposite half.
-                    zones[r(zoneIndex - 2 + j)] = Math.Min(zones[r(zoneIndex - 2 + j)], surroundingZoneForLine);
-                    first.zones[r(zoneIndex + 2 + j)] = Math.Min(first.zones[r(zoneIndex + 2 + j)], surroundingZoneForLine);
-                    second.zones[r(zoneIndex + 2 + j)] = Math.Min(second.zones[r(zoneIndex + 2 + j)], surroundingZoneForLine);
+                    zones[WrapZoneIndex(zoneIndex - 2 + j)] = Math.Min(zones[WrapZoneIndex(zoneIndex - 2 + j)], surroundingZoneForLine);
+                    first.zones[WrapZoneIndex(zoneIndex + 2 + j)] = Math.Min(first.zones[WrapZoneIndex(zoneIndex + 2 + j)], surroundingZoneForLine);
+                    second.zones[WrapZoneIndex(zoneIndex + 2 + j)] = Math.Min(second.zones[WrapZoneIndex(zoneIndex + 2 + j)], surroundingZoneForLine);
                 }
                 return;
             }
@@ -148,23 +148,22 @@ namespace GameModel.Drawing
                 return center.Point;
             }
             double moveDistance = Math.Min(zones[zoneIndex], moveVector.DistanceFrom(new RelativePoint(0, 0)).Value);
-            RelativeValue moveValue = new RelativeValue(moveDistance);
-            return center.Point.MovePointInDirection(moveVector, moveValue);
+            return center.Point.MovePointInDirection(moveVector, new RelativeValue(moveDistance));
         }
 
-        private int GetZoneIndexWithPoint(RelativePoint iv)
+        private int GetZoneIndexWithPoint(RelativePoint point)
         {
             // Angles grow clockwise from the right on screen axes with Y pointing down; the
             // branches fold the first-quadrant angle into the full 0 to 2π range.
-            double angle = Math.Atan(Math.Abs(iv.Y - center.Point.Y) / Math.Abs(iv.X - center.Point.X));
-            if (iv.Y > center.Point.Y) //DOWN
+            double angle = Math.Atan(Math.Abs(point.Y - center.Point.Y) / Math.Abs(point.X - center.Point.X));
+            if (point.Y > center.Point.Y) //DOWN
             {
-                if (iv.X < center.Point.X) //LEFT
+                if (point.X < center.Point.X) //LEFT
                 {
                     angle = Math.PI - angle;
                 }
             }
-            else if (iv.X > center.Point.X) //UP RIGHT
+            else if (point.X > center.Point.X) //UP RIGHT
             {
                 angle = 2 * Math.PI - angle;
             }
@@ -181,14 +180,14 @@ namespace GameModel.Drawing
 
             // Each zone covers 45 degrees, so an angle of 100 degrees falls in zone 2.
             double arc = 2 * Math.PI / zones.Length;
-            double tempArc = arc;
+            double zoneEndAngle = arc;
             for (int i = 0; i < zones.Length; i++)
             {
-                if (angle < tempArc)
+                if (angle < zoneEndAngle)
                 {
                     return i;
                 }
-                tempArc += arc;
+                zoneEndAngle += arc;
             }
             return 0;
         }
@@ -197,7 +196,7 @@ namespace GameModel.Drawing
         /// Wraps indices into 0..7, so -2 becomes 6 and 9 becomes 1; inputs below -8 are not
         /// handled.
         /// </summary>
-        private int r(int j) => (j + zones.Length) % zones.Length;
+        private int WrapZoneIndex(int index) => (index + zones.Length) % zones.Length;
     }
 
     internal struct RedrawingInfo

@@ -819,8 +819,7 @@ namespace GameModel.Drawing
             List<Boundary> minorRegionBoundaries = new List<Boundary>(minorRegion.Boundaries);
             minorRegionBoundaries.Remove(minorBoundary);
 
-            SingleBoundaryMove move = new SingleBoundaryMove(this, lesserIndex, greaterIndex, majorRegionBoundaries, minorRegionBoundaries);
-            return move;
+            return new SingleBoundaryMove(this, lesserIndex, greaterIndex, majorRegionBoundaries, minorRegionBoundaries);
         }
 
         /// <summary>
@@ -842,11 +841,11 @@ namespace GameModel.Drawing
         /// <summary>
         /// Replaces the given boundary as the region's border boundary.
         /// </summary>
-        /// <param name="borderBoundary">The new border boundary. Will get put in the beginning of the <c>boundaries</c> list .</param>
+        /// <param name="oldBorderBoundary">The border boundary that the new boundary replaced, or null when the border did not change.</param>
         /// <param name="innerBoundary">The boundary from which the new boundary was created.</param>
-        private void UpdateRegionsHierarchy(Boundary borderBoundary, Boundary innerBoundary)
+        private void UpdateRegionsHierarchy(Boundary oldBorderBoundary, Boundary innerBoundary)
         {
-            if(borderBoundary != null)
+            if(oldBorderBoundary != null)
             {
                 List<Region> newInnerRegions = new List<Region>();
                 foreach (Region innerRegion in regions)

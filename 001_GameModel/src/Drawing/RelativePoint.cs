@@ -6,7 +6,7 @@ namespace GameModel.Drawing
 {
     /// <summary>
     /// Point that is described relatively from the plane width and height.
-    /// The coordinates are in the range from -0.5 to 0.5.
+    /// The coordinates are in the range from 0 to 1.
     /// </summary>
     public struct RelativePoint
     {
@@ -96,9 +96,7 @@ namespace GameModel.Drawing
         /// <returns>middle point between these two relative point</returns>
         public static RelativePoint GetMiddlePoint(RelativePoint first, RelativePoint second)
         {
-            var middlePoint = new RelativePoint((first.X + second.X) / 2, (first.Y + second.Y) / 2);
-
-            return middlePoint;
+            return new RelativePoint((first.X + second.X) / 2, (first.Y + second.Y) / 2);
         }
 
         /// <summary>
