@@ -74,7 +74,7 @@ namespace GameModel
         }
 
         /// <summary>
-        /// Triangulation vertex that keeps a link back to its drawing vertex. Type2 tells the path
+        /// Triangulation vertex that keeps a link back to its drawing vertex. PathType tells the path
         /// search whether the vertex may begin or end a path. Vertices without this type are plain
         /// triangulation vertices and are never endpoints.
         /// </summary>
@@ -83,12 +83,12 @@ namespace GameModel
             public Drawing.Vertex DrawingVertex { get; set; }
             public Boundary Boundary { get; set; }
             public int BoundaryIndex { get; set; }
-            public VertexType Type2 { get; }
+            public VertexType PathType { get; }
 
             public MeshVertex(Drawing.Vertex vertex, VertexType type) : base(vertex.Point.X, vertex.Point.Y)
             {
                 DrawingVertex = vertex;
-                Type2 = type;
+                PathType = type;
             }
 
             public MeshVertex(Drawing.Vertex vertex, Boundary boundary, int vertexIndex, VertexType type) : base(vertex.Point.X, vertex.Point.Y)
@@ -96,17 +96,17 @@ namespace GameModel
                 DrawingVertex = vertex;
                 Boundary = boundary;
                 BoundaryIndex = vertexIndex;
-                Type2 = type;
+                PathType = type;
             }
 
             public bool IsStartingVertex()
             {
-                return Type2 == VertexType.PathStartingVertex || Type2 == VertexType.PathStartingEndingVertex;
+                return PathType == VertexType.PathStartingVertex || PathType == VertexType.PathStartingEndingVertex;
             }
 
             public bool IsEndingVertex()
             {
-                return Type2 == VertexType.PathEndingVertex || Type2 == VertexType.PathStartingEndingVertex;
+                return PathType == VertexType.PathEndingVertex || PathType == VertexType.PathStartingEndingVertex;
             }
 
             public enum VertexType
@@ -209,13 +209,13 @@ namespace GameModel
         /// </summary>
         private (Edge, IMesh, Spindle?) DrawMove(SingleBoundaryMove move, Region surroundingRegion)
         {
-            (List<Boundary> enfolded, bool used) = move.GetEnfoldedBoundaries();
+            (List<Boundary> enfolded, bool isMajorSurrounded) = move.GetEnfoldedBoundaries();
             Boundary borderBoundary = surroundingRegion.GetBorderBoundary();
             (Polygon primary, Spindle spindle, Polygon secondary) = GetSpindle(move, move.First.ParentBoundary, surroundingRegion);
 
             if (enfolded.Count == 0)
             {
-                var (edgeEmptySB, meshEmptySB) = DrawEmptySBMove(move, surroundingRegion, primary, used);
+                var (edgeEmptySB, meshEmptySB) = DrawEmptySBMove(move, surroundingRegion, primary, isMajorSurrounded);
                 return (edgeEmptySB, meshEmptySB, spindle);
             }
 
@@ -228,7 +228,7 @@ namespace GameModel
             bool borderBoundaryMove = borderBoundary == moveBoundary;
             // Orients the spindle against the move. The flag from GetEnfoldedBoundaries picks
             // which end of the spindle the curve meets first.
-            if (!used)
+            if (!isMajorSurrounded)
                 spindle.Reverse();
             bool primaryPolygonSide = true;
             IMesh? mesh = null;
@@ -276,7 +276,7 @@ namespace GameModel
             // The lambda reads primaryPolygonSide, primary and secondary when it runs, not when it
             // is created. It therefore always tests the current side and the current polygons. An
             // index of -1 means the vertex is not on that polygon.
-            VertexIndexCheck endingIndexCheck = (vertex, edgePoint) =>
+            VertexIndexCheck sectionStartingIndexCheck = (vertex, edgePoint) =>
                 // this call can return -1, but in that case the other polygon returns its index
                 (primaryPolygonSide ? primary : secondary).GetCorrespondingIndex(vertex.DrawingVertex, edgePoint) != -1;
 
@@ -292,7 +292,7 @@ namespace GameModel
                     null,
                     thisStartingVertex,
                     thisEndingVertex);
-                (_, innerPointsList, pathEndingVertex) = FindPathInMesh(mesh, endingIndexCheck);
+                (_, innerPointsList, pathEndingVertex) = FindPathInMesh(mesh, sectionStartingIndexCheck);
 
                 verticesList = innerPointsList.ToDrawingVertices();
                 moveInnerVertices.Extend(verticesList, pathEndingVertex);
@@ -333,7 +333,7 @@ namespace GameModel
                 }
                 return moveEndingBoundaryIndex == surroundingRegion.GetBoundaryVertexIndexWithPossibleEdge(moveBoundary, moveEndingVertex, edgePoint);
             };
-            (_, innerPointsList, _) = FindPathInMesh(mesh, endingIndexCheck, endIndexCheck);
+            (_, innerPointsList, _) = FindPathInMesh(mesh, sectionStartingIndexCheck, endIndexCheck);
 
             foreach (RelativePoint innerPoint in innerPointsList)
                 moveInnerVertices.Add(new Vertex(innerPoint));
@@ -591,8 +591,7 @@ namespace GameModel
             else
                 meshPolygon.Add(new Contour(verticesSequence), false);
             verticesSequence.Clear();
-            IMesh move1Mesh = TrianglePolygonExtensions.Triangulate(meshPolygon);
-            return (move1Mesh, innerPolygon, endIndicesRange);
+            return (TrianglePolygonExtensions.Triangulate(meshPolygon), innerPolygon, endIndicesRange);
         }
 
         /// <summary>
@@ -691,11 +690,11 @@ namespace GameModel
             RelativePoint second;
             int startIndex = triangle.GetStartingVertexIndex();
 
-            RelativePoint st = triangle.GetVertex((startIndex + 1) % 3).ToRelativePoint();
-            RelativePoint nd = triangle.GetVertex((startIndex + 2) % 3).ToRelativePoint();
+            RelativePoint firstOtherVertex = triangle.GetVertex((startIndex + 1) % 3).ToRelativePoint();
+            RelativePoint secondOtherVertex = triangle.GetVertex((startIndex + 2) % 3).ToRelativePoint();
 
-            first = RelativePoint.GetMiddlePoint(triangleCenterOfGravity, st);
-            second = RelativePoint.GetMiddlePoint(triangleCenterOfGravity, nd);
+            first = RelativePoint.GetMiddlePoint(triangleCenterOfGravity, firstOtherVertex);
+            second = RelativePoint.GetMiddlePoint(triangleCenterOfGravity, secondOtherVertex);
 
             return (first, second);
         }
@@ -733,10 +732,10 @@ namespace GameModel
 
         private Vertex SB_GetSectionEndingVertex(Spindle spindle, int sectionIndex)
         {
-            List<Vertex> right = spindle.Sections[sectionIndex];
+            List<Vertex> section = spindle.Sections[sectionIndex];
             // The middle vertex of the section is used. With 5 vertices that is index 2, and with
             // 1 vertex it is index 0.
-            return right[right.Count / 2];
+            return section[section.Count / 2];
         }
 
         private IMesh SB_GetMesh(Polygon borderPolygon, Boundary? innerMoveBoundary, Vertex startingVertex, Vertex endingVertex)
@@ -902,24 +901,24 @@ namespace GameModel
             (int, int)? finalStartingIndicesRange = null;
             if (lastConnectedPolygon == null)
             {
-                int direction;
+                int offset;
                 if (startingIndicesRange != (-1, -1))
                 {
                     // With nothing joined, the final section cuts across the border away from the
                     // span of the move. The start and end are placed about a third of the way
                     // along the remaining arc from each side.
-                    direction = (startingIndicesRange.Item2 + (borderPolygon.Length - startingIndicesRange.Item1 - 1) - 2) / 3;
-                    startingIndex = (startingIndicesRange.Item1 + direction + 1) % borderPolygon.Length;
-                    endingIndex = (startingIndicesRange.Item2 - direction - 1 + borderPolygon.Length) % borderPolygon.Length;
+                    offset = (startingIndicesRange.Item2 + (borderPolygon.Length - startingIndicesRange.Item1 - 1) - 2) / 3;
+                    startingIndex = (startingIndicesRange.Item1 + offset + 1) % borderPolygon.Length;
+                    endingIndex = (startingIndicesRange.Item2 - offset - 1 + borderPolygon.Length) % borderPolygon.Length;
                 }
                 else
                 {
                     // With no span, as in the outer region or an inner border, the points are
                     // placed about a third of the way in from each end. With 11 vertices that
                     // gives indices 3 and 7.
-                    direction = (borderPolygon.Length - 2) / 3;
-                    startingIndex = direction;
-                    endingIndex = borderPolygon.Length - 1 - direction;
+                    offset = (borderPolygon.Length - 2) / 3;
+                    startingIndex = offset;
+                    endingIndex = borderPolygon.Length - 1 - offset;
                 }
                 finalStartingPoint = borderPolygon[startingIndex];
                 finalEndingPoint = borderPolygon[endingIndex];
@@ -998,7 +997,7 @@ namespace GameModel
 
             spindle.AddSection(vertices);
 
-            int move1StartingVertexIndex = moveFormsBorder
+            int moveStartingVertexIndex = moveFormsBorder
                 ? Spindle_GetMoveStartingVertexIndex(borderPolygon, firstStartingIndexFromBeginning, firstStartingIndexFromEnd,
                     moveBoundary, move)
                 : -1;
@@ -1006,10 +1005,10 @@ namespace GameModel
             // The index of the move's start lets SplitPolygon keep that point on the right side.
             // It is -1 when the move boundary is not the border.
             var (split1, split2, isReversed) = Polygon.SplitPolygon(borderPolygon,
-                startPoint.BoundaryIndex, endPoint.BoundaryIndex, vertices, move1StartingVertexIndex);
+                startPoint.BoundaryIndex, endPoint.BoundaryIndex, vertices, moveStartingVertexIndex);
 
-            GameVertex? firstMove = move1StartingVertexIndex == -1 ? moveBoundary.GameVerticesChain[move.First.Index] : null;
-            return MarkPolygonsAndOrientSpindle(split1, split2, isReversed, spindle, firstMove);
+            GameVertex? moveStartingVertex = moveStartingVertexIndex == -1 ? moveBoundary.GameVerticesChain[move.First.Index] : null;
+            return MarkPolygonsAndOrientSpindle(split1, split2, isReversed, spindle, moveStartingVertex);
 
             #endregion Draw the final part of the spindle
         }

@@ -39,12 +39,12 @@ namespace GameModel
                     return priority1 - priority2;
                 }
                 
-                var l1 = x.Position.Lands.Count;
-                var l2 = y.Position.Lands.Count;
+                var landsCount1 = x.Position.Lands.Count;
+                var landsCount2 = y.Position.Lands.Count;
                 
-                if (l1 != l2)
+                if (landsCount1 != landsCount2)
                 {
-                    return l2 - l1;
+                    return landsCount2 - landsCount1;
                 }
 
                 var childrenCount1 = x.Position.EstimateChildrenNumber();
@@ -327,7 +327,7 @@ namespace GameModel
             {
                 try
                 {
-                    using var sr = new System.IO.StreamWriter(TrainingFileName);
+                    using var sw = new System.IO.StreamWriter(TrainingFileName);
                     var lines = new List<string>(trainedPositions);
 
                     lines.Sort((x, y) => string.CompareOrdinal(x, y));
@@ -337,11 +337,11 @@ namespace GameModel
                         var line = lines[i];
                         if (i != lines.Count - 1)
                         {
-                            sr.WriteLine(line);
+                            sw.WriteLine(line);
                         }
                         else
                         {
-                            sr.Write(line);
+                            sw.Write(line);
                         }
                     }
                 }
@@ -367,7 +367,7 @@ namespace GameModel
                 this.solver = solver;
                 
                 LoadTraining();
-                var previousTrainedPositions = trainedPositions.Count;
+                var previousTrainedPositionsCount = trainedPositions.Count;
                 
                 System.Console.WriteLine("Already trained positions: " + trainedPositions.Count);
                 System.Console.WriteLine("Stored nimbers: " + solver.Database.Size);
@@ -396,7 +396,7 @@ namespace GameModel
                     Train(position, computerOnMove);
 
                     StoreTraining();
-                    System.Console.WriteLine((trainedPositions.Count - previousTrainedPositions) + " new positions trained.");
+                    System.Console.WriteLine((trainedPositions.Count - previousTrainedPositionsCount) + " new positions trained.");
                 }
                 catch (Exception e)
                 {

@@ -107,10 +107,10 @@ namespace GameModel
                 }
 
                 // Shortening comes before subdividing, so segments that are too long after the
-                // merge are split again, up to a length of 1.8.
+                // merge are split again, up to 1.8 edge lengths.
                 position.ShortenEdges();
-                double maximumSegmentLength = 1.8;
-                position.SubdivideEdges(maximumSegmentLength);
+                double maximumSegmentLengthRatio = 1.8;
+                position.SubdivideEdges(maximumSegmentLengthRatio);
 
                 regionsQuadTrees.Clear();
                 edgesVerticesQuadTrees.Clear();
@@ -196,7 +196,6 @@ namespace GameModel
                 }
             }
 
-            var delta2 = delta;
             foreach (var edge in position.Edges)
             {
                 foreach (var (secondEdge, quadTree) in edgesVerticesQTrees.QuadTrees)
@@ -207,13 +206,13 @@ namespace GameModel
                         // game vertices are excluded as sources.
                         foreach (var innerVertex in edge.InnerVertices)
                         {
-                            foreach (QTVertex nearbyQTVertex in quadTree.GetNearbyItems(innerVertex.Point, delta2))
+                            foreach (QTVertex nearbyQTVertex in quadTree.GetNearbyItems(innerVertex.Point, delta))
                             {
                                 if (!(nearbyQTVertex.Vertex is GameVertex))
                                 {
                                     Drawing.Vertex nearbyVertex = nearbyQTVertex.Vertex;
                                     var repulsionForceValue =
-                                        ComputeRepulsionForce(innerVertex.Point, nearbyVertex.Point, delta2);
+                                        ComputeRepulsionForce(innerVertex.Point, nearbyVertex.Point, delta);
                                     innerVertex.RedrawingInfo.Force =
                                         innerVertex.RedrawingInfo.Force.Add(repulsionForceValue);
                                 }
@@ -310,7 +309,6 @@ namespace GameModel
                 }
             }
 
-            var delta2 = delta;
             foreach (var secondEdge in position.Edges)
             {
                 // The edge's own inner vertices are left out, as in the whole-picture pass; a
@@ -322,7 +320,7 @@ namespace GameModel
                     foreach (var innerVertex in edge.InnerVertices)
                     {
                         var repulsionForceValue =
-                            ComputeRepulsionForce(innerVertex.Point, secondInnerVertex.Point, delta2);
+                            ComputeRepulsionForce(innerVertex.Point, secondInnerVertex.Point, delta);
                         innerVertex.RedrawingInfo.Force =
                             innerVertex.RedrawingInfo.Force.Add(repulsionForceValue);
                     }
@@ -464,8 +462,8 @@ namespace GameModel
                     vertex.Point = vertex.RedrawingInfo.Surroundings.GetMovedVertex(vertex.RedrawingInfo.Force);
 
                 position.ShortenEdge(edge);
-                double maximumSegmentLength = 1.8;
-                position.SubdivideEdge(edge, maximumSegmentLength);
+                double maximumSegmentLengthRatio = 1.8;
+                position.SubdivideEdge(edge, maximumSegmentLengthRatio);
             }
 
             sidePointsQT.Clear();
@@ -508,13 +506,13 @@ namespace GameModel
             if (!vertexProjection.HasValue)
                 return new Force(0, 0);
 
-            var uDistance = vertex.Point.DistanceFrom(vertexProjection.Value);
-            if (uDistance >= gamma)
+            var projectionDistance = vertex.Point.DistanceFrom(vertexProjection.Value);
+            if (projectionDistance >= gamma)
                 return new Force(0, 0);
 
             // The size is (gamma − d)². For example, gamma 0.1 and d 0.04 give 0.0036, pushing the
             // vertex away from its projection.
-            double m = Math.Pow(Math.Abs(gamma.Value - uDistance.Value), 2) / uDistance.Value;
+            double m = Math.Pow(Math.Abs(gamma.Value - projectionDistance.Value), 2) / projectionDistance.Value;
             double x = m * (vertex.Point.X - vertexProjection.Value.X);
             double y = m * (vertex.Point.Y - vertexProjection.Value.Y);
 
@@ -525,7 +523,7 @@ namespace GameModel
         /// Fits the bounding box into the unit frame, centred at 0.5, with each side scaled
         /// separately.
         /// </summary>
-        private void StretchDrawing(double maximumSize = .92, double preferredSize = .8, double expandingValue = .02)
+        private void StretchDrawing(double maximumSize = spreadingMaximumSize, double preferredSize = spreadingPreferredSize, double expandingValue = defaultExpandingValue)
         {
             //Computing the extreme points of the points
             double minX = double.PositiveInfinity, maxX = double.NegativeInfinity;

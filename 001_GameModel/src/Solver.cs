@@ -236,15 +236,15 @@ namespace GameModel
                     int doneIndex = Task.WaitAny(tasks.Select(x => x.task).ToArray());
                     // GetResult throws a task's cancellation as it is, for the catch below.
                     var result = tasks[doneIndex].task.GetAwaiter().GetResult();
-                    Couple.Outcome resultToken = result.outcome;
-                    OpenedCouple? depended = result.waitingFor;
-                    if (depended is not null)
+                    Couple.Outcome childOutcome = result.outcome;
+                    OpenedCouple? waitingFor = result.waitingFor;
+                    if (waitingFor is not null)
                     {
-                        queue.Enqueue((tasks[doneIndex].child, depended));
+                        queue.Enqueue((tasks[doneIndex].child, waitingFor));
                     }
                     else ++counter;
 
-                    if (resultToken == Couple.Outcome.Loss)
+                    if (childOutcome == Couple.Outcome.Loss)
                     {
                         losingChildren.Add(tasks[doneIndex].child);
                         if (!findAllLosingChildren && losingChildren.Count == Config.MaximumLosingChildrenNumber)
@@ -329,7 +329,7 @@ namespace GameModel
 
             children.Sort(PrioritiesComparer);
             // Only the 20 highest-priority children are scored, to limit cost.
-            int computationNumber = 20;
+            int computationNumber = SolverConfiguration.MaximumBestWinningChildrenChoiceSize;
             List<(PositionChild position, double winChance)> childrenWinChance = new List<(PositionChild, double)>(computationNumber);
 
             for (int i = 0; i < children.Count && i < computationNumber; i++)

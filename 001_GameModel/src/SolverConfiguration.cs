@@ -33,7 +33,7 @@ namespace GameModel
 
         /// <summary>
         /// A boolean determining whether finding best children or just some should be performed.
-        /// If <em>true</em>, more children may be computed for a given position, but only <em>MaximumLosingChildrenNumber</em>
+        /// If <em>true</em>, more children may be computed for a given position, but only <em>MaximumWinningChildrenNumber</em>
         /// of them is returned.
         /// </summary>
         public bool FindBestWinningChildren { get; set; }

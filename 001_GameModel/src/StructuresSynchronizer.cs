@@ -621,7 +621,7 @@ namespace GameModel
         {
             // The flag lives outside the loops, so the first live canonic vertex gets firstIndex
             // and the second gets secondIndex. The method returns right after the second one.
-            bool isFirstAliveVertex = false;
+            bool firstAliveVertexSynced = false;
 
             foreach (Canonic.Land land in this.CanonicPosition.Lands)
             {
@@ -648,10 +648,10 @@ namespace GameModel
                             Canonic.Vertex vertex = boundary.Vertices[vertexIndex];
                             if (vertex.GetLives() > 0)
                             {
-                                if (!isFirstAliveVertex)
+                                if (!firstAliveVertexSynced)
                                 {
                                     boundary.Vertices[vertexIndex] = vertex.ToConnected(firstIndex);
-                                    isFirstAliveVertex = true;
+                                    firstAliveVertexSynced = true;
                                 }
                                 else
                                 {
@@ -805,16 +805,16 @@ namespace GameModel
             int lives = 0;
             // Letter vertices with the same name are counted once, at one life each, across both
             // regions. For example, letter a in both regions plus a 2-life vertex gives 3.
-            HashSet<int> letterLives = new HashSet<int>();
+            HashSet<int> countedLetterNames = new HashSet<int>();
             for (int regionIndex = 0; regionIndex < 2; regionIndex++)
             {
                 foreach (Canonic.Vertex vertex in regionIndex == 0 ? region1 : region2)
                 {
                     if (vertex.IsLetterVertex())
                     {
-                        if (!letterLives.Contains(vertex.Name))
+                        if (!countedLetterNames.Contains(vertex.Name))
                         {
-                            letterLives.Add(vertex.Name);
+                            countedLetterNames.Add(vertex.Name);
                             lives++;
                         }
                     } else
