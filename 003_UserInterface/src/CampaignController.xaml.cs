@@ -73,11 +73,11 @@ namespace UserInterface
 
         private void TurnChangedListener(bool firstPlayerTurn, int livesNumber)
         {
-            CampaignLevel levelInside = StoredLevels.Levels[CurrentLevelIndex];
+            CampaignLevel currentLevel = StoredLevels.Levels[CurrentLevelIndex];
             string turnString;
             // Maps first or second player to human or computer. The human is first exactly when
             // PlayerStarts is set.
-            if ((firstPlayerTurn && levelInside.PlayerStarts) || (!firstPlayerTurn && !levelInside.PlayerStarts))
+            if ((firstPlayerTurn && currentLevel.PlayerStarts) || (!firstPlayerTurn && !currentLevel.PlayerStarts))
             {
                 turnString = "Your turn";
             }
@@ -104,7 +104,7 @@ namespace UserInterface
         {
             bool anyChanged = false;
             bool checkedAlready = false;
-            if ((int)difficulty >= (int)ComputerDifficulty.PerfectAI)
+            if (difficulty >= ComputerDifficulty.PerfectAI)
             {
                 Unlock(ComputerPerfectAIBorder);
             }
@@ -113,7 +113,7 @@ namespace UserInterface
                 anyChanged = true;
             }
 
-            if ((int)difficulty >= (int)ComputerDifficulty.Hard)
+            if (difficulty >= ComputerDifficulty.Hard)
             {
                 Unlock(ComputerHardBorder);
                 if (anyChanged && !checkedAlready)
@@ -127,7 +127,7 @@ namespace UserInterface
                 anyChanged = true;
             }
 
-            if ((int)difficulty >= (int)ComputerDifficulty.Medium)
+            if (difficulty >= ComputerDifficulty.Medium)
             {
                 Unlock(ComputerMediumBorder);
                 if (anyChanged && !checkedAlready)
@@ -141,7 +141,7 @@ namespace UserInterface
                 anyChanged = true;
             }
 
-            if ((int)difficulty >= (int)ComputerDifficulty.Easy)
+            if (difficulty >= ComputerDifficulty.Easy)
             {
                 Unlock(ComputerEasyBorder);
                 if (anyChanged && !checkedAlready)
@@ -157,7 +157,7 @@ namespace UserInterface
             // Covers the case where nothing was selected before, or the locked selection had
             // nothing unlocked below it: Easy is picked whenever it is open. If Easy is locked
             // too, nothing is selected.
-            if ((int)chosenComputerDifficulty == (int)ComputerDifficulty.None && !IsLocked(ComputerEasyBorder))
+            if (chosenComputerDifficulty == ComputerDifficulty.None && !IsLocked(ComputerEasyBorder))
             {
                 CheckBorder(ComputerEasyBorder);
             }
@@ -208,10 +208,10 @@ namespace UserInterface
 
         private Color GetLevelBorderColor(CampaignLevel level)
         {
-            (int mainPart, _, _) = level.GetPosition().GetBasicCharacterization();
-            // mainPart must be between 1 and 12 to index the 12 border colours. Example: mainPart
-            // 3 picks the third colour.
-            return levelsBorderColors[mainPart - 1];
+            (int initialSpotsNumber, _, _) = level.GetPosition().GetBasicCharacterization();
+            // initialSpotsNumber must be between 1 and 12 to index the 12 border colours. Example:
+            // initialSpotsNumber 3 picks the third colour.
+            return levelsBorderColors[initialSpotsNumber - 1];
         }
 
         /// <summary>
@@ -504,7 +504,7 @@ namespace UserInterface
         {
             // The level is looked up even when it is not used, so CurrentLevelIndex must point at
             // a stored level.
-            CampaignLevel specChosenLevel = StoredLevels.Levels[CurrentLevelIndex];
+            CampaignLevel chosenLevel = StoredLevels.Levels[CurrentLevelIndex];
             switch (chosenComputerDifficulty)
             {
                 case ComputerDifficulty.Easy: return
@@ -514,7 +514,7 @@ namespace UserInterface
                 case ComputerDifficulty.Hard: return
                        new GameModel.NimberSolver(GameModel.SolverConfiguration.HardOpponentConfiguration, mainWindow.HardDatabase);
                 case ComputerDifficulty.PerfectAI: return
-                       new GameModel.NimberSolver(specChosenLevel.PerfectPlayerConfiguration ?? GameModel.SolverConfiguration.InsaneOpponentConfiguration, mainWindow.PerfectAIDatabase);
+                       new GameModel.NimberSolver(chosenLevel.PerfectPlayerConfiguration ?? GameModel.SolverConfiguration.InsaneOpponentConfiguration, mainWindow.PerfectAIDatabase);
                 default: throw new Exception("Invalid difficulity");
             }
         }
@@ -544,7 +544,7 @@ namespace UserInterface
             GameCanvas.Visibility = Visibility.Visible;
             // Uses the same count minus one as the level label, so the title reads like "Campaign
             // (2/4)".
-            mainWindow.SetTitleText(((IController)this).TitleString + " (" + (currentLevelIndex + 1).ToString() +
+            mainWindow.SetTitleText(TitleString + " (" + (currentLevelIndex + 1).ToString() +
                 "/" + (StoredLevels.Levels.Count - 1).ToString() + ")");
 
             GameModel.NimberSolver solver = GetComputerSolver();

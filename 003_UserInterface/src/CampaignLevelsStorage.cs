@@ -89,8 +89,8 @@ namespace UserInterface
 
             try
             {
-                using var reader2 = new StreamReader(fallbackFileName);
-                json = reader2.ReadLine();
+                using var fallbackReader = new StreamReader(fallbackFileName);
+                json = fallbackReader.ReadLine();
                 // An empty fallback file yields a storage with no levels, whose ChosenLevel is -1.
                 if (json == null) return new CampaignLevelsStorage(new List<CampaignLevel>());
                 return json.FromJson<CampaignLevelsStorage>();
@@ -159,7 +159,7 @@ namespace UserInterface
             var nimberDatabase = NimberDatabase.Load(fileName);
             var solverTraining = new NimberSolver(solverConfiguration, nimberDatabase);
             var databaseTraining = new NimberDatabase.DatabaseTraining();
-            var currentNum = 0;
+            var numOfTrained = 0;
             var stopwatch = new Stopwatch();
             stopwatch.Start();
 
@@ -178,12 +178,12 @@ namespace UserInterface
                 // configuration as its perfect-player settings.
                 updatedSolverConfiguration.StoreNimbers = false;
                 level.PerfectPlayerConfiguration = updatedSolverConfiguration;
-                currentNum++;
+                numOfTrained++;
 
                 // The database is saved after every level, so work done before an interruption is
                 // kept.
                 nimberDatabase.Store(fileName);
-                Console.WriteLine("Trained: " + currentNum + "/" + numOfUntrained);
+                Console.WriteLine("Trained: " + numOfTrained + "/" + numOfUntrained);
             }
 
             stopwatch.Stop();

@@ -119,12 +119,12 @@ namespace UserInterface
 
             var lastSmallEdge = new SmallEdge(GetLastVertex(), endingVertex);
 
-            var intersects = IntersectsDrawnLine(lastSmallEdge, true);
-            if (intersects != null)
+            var vertexToCutBackTo = IntersectsDrawnLine(lastSmallEdge, true);
+            if (vertexToCutBackTo != null)
             {
                 // A closing segment that crosses the line cuts it back, and drawing stays in
                 // progress.
-                RemoveAllFromDrawnEdgeToVertex(intersects);
+                RemoveAllFromDrawnEdgeToVertex(vertexToCutBackTo);
                 return null;
             }
 
@@ -177,12 +177,12 @@ namespace UserInterface
 
                 var nextSmallEdge = new SmallEdge(lastVertex, nextVertex);
 
-                var intersects = IntersectsDrawnLine(nextSmallEdge, false);
-                if (intersects != null)
+                var vertexToCutBackTo = IntersectsDrawnLine(nextSmallEdge, false);
+                if (vertexToCutBackTo != null)
                 {
                     // On a crossing or too sharp a turn, the line is cut back to the returned
                     // vertex and the rest of this move is dropped.
-                    RemoveAllFromDrawnEdgeToVertex(intersects);
+                    RemoveAllFromDrawnEdgeToVertex(vertexToCutBackTo);
                     return;
                 }
 
@@ -342,7 +342,7 @@ namespace UserInterface
                 // which touch a game vertex.
                 if (drawnEdge.InnerVertices.Count != 0 && !isFinalSegment)
                 {
-                    if (lineSegment.Intersects((LineSegment)smallEdge))
+                    if (lineSegment.Intersects(smallEdge))
                         return true;
 
                     continue;
@@ -352,7 +352,7 @@ namespace UserInterface
                 // and the end for the closing one.
                 var vertex = isFinalSegment ? nextSmallEdge.Second : nextSmallEdge.First;
 
-                bool smallEdgeConnectsVertex = smallEdge.First == vertex;
+                bool smallEdgeStartsWithVertex = smallEdge.First == vertex;
                 bool smallEdgeEndsWithVertex = smallEdge.Second == vertex;
 
                 var edgeToDraw = lineSegment;
@@ -361,17 +361,17 @@ namespace UserInterface
                 if (isFinalSegment)
                     edgeToDraw = edgeToDraw.Reverse();
 
-                if (smallEdgeConnectsVertex)
+                if (smallEdgeStartsWithVertex)
                 {
-                    if (edgeToDraw.AngleBetween((LineSegment)smallEdge) < startEndAngleTolerance)
+                    if (edgeToDraw.AngleBetween(smallEdge) < startEndAngleTolerance)
                         return true;
                 }
                 else if (smallEdgeEndsWithVertex)
                 {
-                    if (edgeToDraw.AngleBetween((LineSegment)smallEdge.Reverse()) < startEndAngleTolerance)
+                    if (edgeToDraw.AngleBetween(smallEdge.Reverse()) < startEndAngleTolerance)
                         return true;
                 }
-                else if (edgeToDraw.Intersects((LineSegment)smallEdge))
+                else if (edgeToDraw.Intersects(smallEdge))
                     return true;
             }
 
